@@ -407,6 +407,27 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
     #region Structures
 
     /// <summary>
+    /// The section of the admin tool's output that the parser is reading.
+    /// </summary>
+    internal enum ParseMode
+    {
+        None,
+        Queues,
+        Connections,
+        Consumers
+    }
+
+    /// <summary>
+    /// Where a column stands in its header row.
+    /// </summary>
+    internal enum ColumnType
+    {
+        First,
+        Middle,
+        Last
+    }
+
+    /// <summary>
     /// The position and width of one header column, both measured in characters from the start of
     /// the line.
     /// </summary>
