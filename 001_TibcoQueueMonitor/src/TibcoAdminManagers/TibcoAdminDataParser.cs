@@ -87,9 +87,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
                         TibcoQueue q = ParseQueueRow(sb, ref offsetIndex);
                         if (q != null)
                         {
-                            // Duplicate queue names, connection IDs or consumer connection IDs
-                            // throw on Add. Several consumers on one connection would therefore
-                            // fail.
+                            // Duplicate queue names, connection IDs or consumer IDs throw on Add.
                             data.Queues.Add(q.QueueName, q);
                         }
                         break;
@@ -104,7 +102,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
                         TibcoConsumer consumer = ParseConsumerRow(sb, ref offsetIndex);
                         if (consumer != null)
                         {
-                            data.Consumers.Add(consumer.ConnectionID, consumer);
+                            data.Consumers.Add(consumer.ConsumerID, consumer);
                         }
                         break;
                 }

@@ -274,9 +274,9 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
             string server = String.Format(CultureInfo.InvariantCulture, "tcp://{0}:{1}", _hostname, _port);
             // Every value is quoted because the hostname, user and password may contain spaces or
             // quotes.
-            string arguments = String.Format(CultureInfo.InvariantCulture, "-server {0} -user {1} -password {2} -script binaries\\show_queues.script", QuoteArgument(server), QuoteArgument(_username), QuoteArgument(_password));
+            string arguments = String.Format(CultureInfo.InvariantCulture, "-server {0} -user {1} -password {2} -script {3}", QuoteArgument(server), QuoteArgument(_username), QuoteArgument(_password), Path.Combine("binaries", "show_queues.script"));
             Process tibcoMaintainerProcess = null;
-            ProcessStartInfo startInfo = new ProcessStartInfo(@"binaries\tibemsadmin.exe", arguments);
+            ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine("binaries", "tibemsadmin.exe"), arguments);
             // Redirecting output requires UseShellExecute to be false. CreateNoWindow keeps the
             // console tool hidden.
             startInfo.RedirectStandardOutput = true;
