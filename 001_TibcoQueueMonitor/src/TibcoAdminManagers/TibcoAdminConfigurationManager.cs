@@ -195,8 +195,8 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
         }
 
         /// <summary>
-        /// Writes a single placeholder host only when no hosts file exists. The folder is not
-        /// created here, so File.Create fails if it is missing.
+        /// Writes a single placeholder host only when no hosts file exists, creating the folder
+        /// first if it is missing.
         /// </summary>
         public static void CreateHostsFile()
         {
@@ -211,6 +211,11 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
 
                 List<ClientHost> list = new List<ClientHost>();
                 list.Add(defaultHost);
+
+                if (!Directory.Exists(folderPath))
+                {
+                    Directory.CreateDirectory(folderPath);
+                }
 
                 using (FileStream fs = File.Create(filePath))
                 {
