@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using TibcoQueueMonitor.Entities;
 using TibcoQueueMonitor.Interfaces;
@@ -54,8 +53,9 @@ namespace TibcoQueueMonitor.Tests
             };
 
             TibcoAdminConfigurationManager.SaveEmsServerProfiles(profiles);
-            EmsServerProfile read = TibcoAdminConfigurationManager.GetEmsServerProfiles()["Prod"];
-            Assert.Equal(2, TibcoAdminConfigurationManager.GetEmsServerProfiles().Count);
+            Dictionary<string, EmsServerProfile> saved = TibcoAdminConfigurationManager.GetEmsServerProfiles();
+            EmsServerProfile read = saved["Prod"];
+            Assert.Equal(2, saved.Count);
             Assert.Equal(new[] { "Prod", "ems2", "7243", "ops", "other" }, new[] { read.ProfileName, read.Hostname, read.Port, read.User, read.Password });
 
             profiles.RemoveAt(1);
