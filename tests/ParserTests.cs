@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using TibcoQueueMonitor.Entities;
@@ -9,11 +10,23 @@ namespace TibcoQueueMonitor.Tests
 {
     public class ParserTests
     {
+        /// <summary>
+        /// Parses on a machine whose culture writes "1.234,5": the tool's numbers keep their dot.
+        /// </summary>
         private static TibcoAdministrationData Parse(string output)
         {
-            using (StreamReader reader = new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(output))))
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                return TibcoAdminDataParser.ParseStream(reader);
+                using (StreamReader reader = new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes(output))))
+                {
+                    return TibcoAdminDataParser.ParseStream(reader);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

@@ -51,6 +51,8 @@ namespace TibcoQueueMonitor.Tests
                 new EmsServerProfile { ProfileName = "Dev", Hostname = "ems1", Port = "7222", User = "admin", Password = "secret" },
                 new EmsServerProfile { ProfileName = "Prod", Hostname = "ems2", Port = "7243", User = "ops", Password = "other" }
             };
+            // A working folder that no one may write to, as for an installed program.
+            Environment.CurrentDirectory = "/proc";
 
             TibcoAdminConfigurationManager.SaveEmsServerProfiles(profiles);
             Dictionary<string, EmsServerProfile> saved = TibcoAdminConfigurationManager.GetEmsServerProfiles();

@@ -34,8 +34,8 @@ namespace TibcoQueueMonitor
 
         private bool _offlineDebugAdminData = false;
         /// <summary>
-        /// Set when a retrieval starts and cleared when its result arrives. Auto refresh is
-        /// suppressed while it is set.
+        /// Set when a retrieval starts and cleared when its result arrives or it fails to start.
+        /// Auto refresh is suppressed while it is set.
         /// </summary>
         private bool _refreshBusy = false;
         private Dictionary<string, LinearGradientBrush> _brushes;
@@ -279,7 +279,7 @@ namespace TibcoQueueMonitor
 
         /// <summary>
         /// Each refresh builds a new manager for the selected profile. The button stays disabled
-        /// until a result comes back.
+        /// until a result comes back, or until the retrieval is found unable to start.
         /// </summary>
         private void RefreshData()
         {
@@ -290,6 +290,7 @@ namespace TibcoQueueMonitor
             if (!string.IsNullOrWhiteSpace(error))
             {
                 UpdateStatus(error);
+                btnRefresh.IsEnabled = true;
                 return;
             }
             EmsServerProfile profile = profileCtrl.SelectedItem as EmsServerProfile;
@@ -309,7 +310,10 @@ namespace TibcoQueueMonitor
             }
             catch (Exception ex)
             {
+                _refreshBusy = false;
+                btnRefresh.IsEnabled = true;
                 UpdateStatus(ex.Message, true);
+                return;
             }
             UpdateStatus("Retrieving Data...");
         }

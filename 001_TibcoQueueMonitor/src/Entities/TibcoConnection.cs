@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace TibcoQueueMonitor.Entities
@@ -99,9 +100,8 @@ namespace TibcoQueueMonitor.Entities
             }
             else if (Regex.IsMatch(uptime, RegExUptimeSec))
             {
-                // A value like "12.5" gives 12.5 seconds; the number is parsed with the current
-                // culture.
-                this._uptime = TimeSpan.FromSeconds(double.Parse(uptime));
+                // A value like "12.5" gives 12.5 seconds, whatever the machine's culture.
+                this._uptime = TimeSpan.FromSeconds(double.Parse(uptime, CultureInfo.InvariantCulture));
             }
             else
             {

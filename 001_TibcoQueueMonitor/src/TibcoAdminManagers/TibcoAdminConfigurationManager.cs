@@ -60,9 +60,11 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
             int timeout = defaultAutoRefreshInterval;
             if (!String.IsNullOrWhiteSpace(setting))
             {
-                // A value that does not parse leaves timeout at 0, which the floor below then
-                // raises to 5.
-                int.TryParse(setting, out timeout);
+                // A value that does not parse keeps the default.
+                if (!int.TryParse(setting, out timeout))
+                {
+                    timeout = defaultAutoRefreshInterval;
+                }
             }
             if (timeout < 5)
             {   // Dont allow timeouts to be any lower than 5 seconds.
@@ -148,9 +150,9 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
         {
             String folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + ConfigFolderName;
             String filePath = folderPath + FilenameEmsServ;
-            // The temporary file is written to the current working directory, not to the config
-            // folder.
-            String newPath = System.Guid.NewGuid().ToString() + XmlFileExtension;
+            // The temporary file is written to the user's temporary folder, not to the working
+            // directory, which may not be writable.
+            String newPath = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString() + XmlFileExtension);
 
             using (FileStream newFileStream = File.Create(newPath))
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -33,7 +34,6 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
                         // Treats "\r\n" as one line break so no extra empty line is parsed; empty
                         // lines are skipped anyway.
                         if (sr.Peek() == '\n') sr.Read();
-                        // A last line with no trailing newline is never parsed.
                         ParseLine(ref currentParseMode, ref offsetIndex, streamLine, ref output);
                         streamLine.Remove(0, streamLine.Length);
                         break;
@@ -42,6 +42,8 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
                         break;
                 }
             }
+            // A last line with no trailing newline.
+            ParseLine(ref currentParseMode, ref offsetIndex, streamLine, ref output);
 
             return output;
         }
@@ -139,7 +141,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
             // The size is whatever follows the Msgs column, ending in a two-letter unit such as
             // "Kb" or "MB". For "  3.5 MB" the result is 3584 KB.
             string bytesTemp = sb.ToString().Substring(bytePosition).Trim();
-            float size = float.Parse(bytesTemp.Substring(0, bytesTemp.Length - 2).Trim());
+            float size = float.Parse(bytesTemp.Substring(0, bytesTemp.Length - 2).Trim(), CultureInfo.InvariantCulture);
 
             // With any other unit the size is left unset.
             switch (bytesTemp.Substring(bytesTemp.Length - 2).Trim())

@@ -232,12 +232,13 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
         /// </summary>
         /// <param name="data">The administration data that was retrieved, or the <c>Exception</c> that was encoutered in retrieving the data.</param>
         protected virtual void OnAdminDataRetrieved(Object data) {
-            if (_adminDataRetrieved != null) {
+            EventHandler<AdminDataEventArgs> handler = _adminDataRetrieved;
+            if (handler != null) {
                 // Any result that is not administration data is reported as an Exception.
                 if (data is TibcoAdministrationData) {
-                    _adminDataRetrieved(this, new AdminDataEventArgs(data as TibcoAdministrationData));
+                    handler(this, new AdminDataEventArgs(data as TibcoAdministrationData));
                 } else {
-                    _adminDataRetrieved(this, new AdminDataEventArgs(data as Exception));
+                    handler(this, new AdminDataEventArgs(data as Exception));
                 }
             }
         }
@@ -297,7 +298,8 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
             // to offline data. This happens only when ReturnTestData is set and a generator was
             // supplied. Otherwise the original exception is rethrown with its stack intact.
             try {
-                // Parse our data into usable information
+                // Parse our data into usable information; the process handle is released after.
+                using (tibcoMaintainerProcess)
                 using (StreamReader reader = tibcoMaintainerProcess.StandardOutput)
                     tibcoAdministrationData = TibcoAdminDataParser.ParseStream(reader);
             } catch {
