@@ -16,10 +16,10 @@ namespace TibcoQueueMonitor.OfflineDataGenerator
 
         public TibcoAdministrationData GenerateOfflineTestData()
         {
-            TibcoAdministrationData _data = new TibcoAdministrationData(true);
-            _data.Connections = new Dictionary<string, TibcoConnection>();
-            _data.Consumers = new Dictionary<string, TibcoConsumer>();
-            _data.Queues = new Dictionary<string, TibcoQueue>();
+            TibcoAdministrationData data = new TibcoAdministrationData(true);
+            data.Connections = new Dictionary<string, TibcoConnection>();
+            data.Consumers = new Dictionary<string, TibcoConsumer>();
+            data.Queues = new Dictionary<string, TibcoQueue>();
 
             // Keeps the queue count below the size of the id range, so GetRandomId can always find
             // an unused queue name.
@@ -30,30 +30,29 @@ namespace TibcoQueueMonitor.OfflineDataGenerator
 
             for (int i = 0; i < queueCount; i++)
             {
-                TibcoQueue queueItem = GenerateRandomTibcoQueue(_data.Queues);
-                _data.Queues.Add(queueItem.QueueName, queueItem);
+                TibcoQueue queueItem = GenerateRandomTibcoQueue(data.Queues);
+                data.Queues.Add(queueItem.QueueName, queueItem);
 
                 // Each receiver gets its own new connection and exactly one consumer linked to it,
                 // so the connection and consumer counts both equal the sum of Receivers.
                 for (int j = 0; j < queueItem.Receivers; j++)
                 {
-                    TibcoConnection connection = GenerateRandomTibcoConnection(_data.Connections);
-                    _data.Connections.Add(connection.ConnectionID, connection);
+                    TibcoConnection connection = GenerateRandomTibcoConnection(data.Connections);
+                    data.Connections.Add(connection.ConnectionID, connection);
 
-                    TibcoConsumer consumer = GenerateRandomTibcoConsumer(_data.Consumers, connection, queueItem);
-                    _data.Consumers.Add(consumer.ConsumerID, consumer);
+                    TibcoConsumer consumer = GenerateRandomTibcoConsumer(data.Consumers, connection, queueItem);
+                    data.Consumers.Add(consumer.ConsumerID, consumer);
                 }
             }
 
 
-            return _data;
+            return data;
         }
 
         private TibcoQueue GenerateRandomTibcoQueue(Dictionary<string, TibcoQueue> queueIndex)
         {
             TibcoQueue q = new TibcoQueue();
-            StringBuilder str_ConnectionID = GetRandomId(TokenTestQueue, queueIndex);
-            q.QueueName = str_ConnectionID.ToString();
+            q.QueueName = GetRandomId(TokenTestQueue, queueIndex).ToString();
 
             // Gives 0 to 4 receivers. Only queues with no receivers get messages; queues that have
             // receivers are left empty.
@@ -124,16 +123,16 @@ namespace TibcoQueueMonitor.OfflineDataGenerator
         /// </summary>
         private StringBuilder GetRandomId<T>(string customPrefix, Dictionary<string, T> dataIndex)
         {
-            StringBuilder strRandConnectionId;
+            StringBuilder randomId;
             do
             {
-                int rndBuilder = _rnd.Next(1, maxCount);
-                strRandConnectionId = new StringBuilder(customPrefix);
-                strRandConnectionId.Append(rndBuilder);
+                int randomNumber = _rnd.Next(1, maxCount);
+                randomId = new StringBuilder(customPrefix);
+                randomId.Append(randomNumber);
             }
-            while (dataIndex.ContainsKey(strRandConnectionId.ToString()));
+            while (dataIndex.ContainsKey(randomId.ToString()));
 
-            return strRandConnectionId;
+            return randomId;
         }
 
         private TibcoQueue GetRandomQueue(Dictionary<string, TibcoQueue> queueIndex)
