@@ -23,7 +23,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
         private String _password;
         private Boolean _returnTestData;
         private BackgroundWorker _dataRetriever;
-        private IOfflineDataGenerator _offlineData;
+        private IOfflineDataGenerator _offlineDataGenerator;
 
         #endregion Fields
 
@@ -173,7 +173,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
             this._username = user;
             this._password = pass;
             this._dataRetriever = null;
-            this._offlineData = null;
+            this._offlineDataGenerator = null;
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
             this._username = user;
             this._password = pass;
             this._dataRetriever = null;
-            this._offlineData = offlineDataGenerator;
+            this._offlineDataGenerator = offlineDataGenerator;
         }
 
         #region Methods
@@ -276,7 +276,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
             // Every value is quoted because the hostname, user and password may contain spaces or
             // quotes.
             string arguments = String.Format(CultureInfo.InvariantCulture, "-server {0} -user {1} -password {2} -script {3}", QuoteArgument(server), QuoteArgument(_username), QuoteArgument(_password), Path.Combine("binaries", "show_queues.script"));
-            Process tibcoMaintainerProcess = null;
+            Process tibcoAdminProcess = null;
             ProcessStartInfo startInfo = new ProcessStartInfo(Path.Combine("binaries", "tibemsadmin.exe"), arguments);
             // Redirecting output requires UseShellExecute to be false. CreateNoWindow keeps the
             // console tool hidden.
@@ -288,7 +288,7 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
             // first gives a specific exception naming the missing file instead of a Win32Exception
             // from Process.Start.
             if (File.Exists(startInfo.FileName)) {
-                tibcoMaintainerProcess = Process.Start(startInfo);
+                tibcoAdminProcess = Process.Start(startInfo);
             } else {
                 throw new TibcoAdminFileNotFoundException("Unable to find tibemsadmin.exe required to execute query. See documentation for troubleshooting.", "binaries\\tibemsadmin.exe");
             }
@@ -299,14 +299,14 @@ namespace TibcoQueueMonitor.TibcoAdminManagers {
             // supplied. Otherwise the original exception is rethrown with its stack intact.
             try {
                 // Parse our data into usable information; the process handle is released after.
-                using (tibcoMaintainerProcess)
-                using (StreamReader reader = tibcoMaintainerProcess.StandardOutput)
+                using (tibcoAdminProcess)
+                using (StreamReader reader = tibcoAdminProcess.StandardOutput)
                     tibcoAdministrationData = TibcoAdminDataParser.ParseStream(reader);
             } catch {
                 // We may have an error with the hostname/password.  Lets see if we are to 
                 // generate offline test data if that is enabled
-                if (this._returnTestData == true && _offlineData != null) {
-                    tibcoAdministrationData = _offlineData.GenerateOfflineTestData();
+                if (this._returnTestData == true && _offlineDataGenerator != null) {
+                    tibcoAdministrationData = _offlineDataGenerator.GenerateOfflineTestData();
                     // Offline data must be flagged as test data so it can never be presented as
                     // real server data. Throwing here replaces the original parse error.
                     if (tibcoAdministrationData.IsTestData==false) {
