@@ -57,20 +57,20 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
         public static int GetAutoRefreshInterval()
         {
             string setting = ConfigurationManager.AppSettings["autoRefreshIntervalSec"];
-            int timeout = defaultAutoRefreshInterval;
+            int interval = defaultAutoRefreshInterval;
             if (!String.IsNullOrWhiteSpace(setting))
             {
                 // A value that does not parse keeps the default.
-                if (!int.TryParse(setting, out timeout))
+                if (!int.TryParse(setting, out interval))
                 {
-                    timeout = defaultAutoRefreshInterval;
+                    interval = defaultAutoRefreshInterval;
                 }
             }
-            if (timeout < 5)
-            {   // Dont allow timeouts to be any lower than 5 seconds.
-                timeout = 5;
+            if (interval < 5)
+            {   // Dont allow intervals to be any lower than 5 seconds.
+                interval = 5;
             }
-            return timeout;
+            return interval;
         }
 
         public static string GetOfflineDataAssemblyName()

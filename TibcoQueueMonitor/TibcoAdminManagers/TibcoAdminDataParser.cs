@@ -336,11 +336,11 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
 
             if (columnPosition > -1)
             {
-                StringBuilder val = new StringBuilder();
-                val.Append(headerColumnName);
-                val.Append("\\s+?\\w");
+                StringBuilder pattern = new StringBuilder();
+                pattern.Append(headerColumnName);
+                pattern.Append("\\s+?\\w");
                 // If no later header follows, the match is empty and the length becomes -2.
-                len = Regex.Match(line.ToString(), val.ToString()).ToString().Length - 2;
+                len = Regex.Match(line.ToString(), pattern.ToString()).ToString().Length - 2;
             }
 
             return len;
@@ -364,12 +364,12 @@ namespace TibcoQueueMonitor.TibcoAdminManagers
 
             if (headerPos > -1)
             {
-                StringBuilder val = new StringBuilder();
-                val.Append(@"\w\s+?");
-                val.Append(headerColumnName);
+                StringBuilder pattern = new StringBuilder();
+                pattern.Append(@"\w\s+?");
+                pattern.Append(headerColumnName);
                 // IndexOf and the regex can land on different places if the header text also
                 // appears earlier in the line.
-                len = Regex.Match(line.ToString(), val.ToString()).ToString().Length - 2 - customOffset;
+                len = Regex.Match(line.ToString(), pattern.ToString()).ToString().Length - 2 - customOffset;
 
                 int headerOffset = headerPos + headerColumnName.Length;
                 columnPosition = (headerOffset) - (len);
