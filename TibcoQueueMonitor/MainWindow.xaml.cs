@@ -8,8 +8,6 @@ using System.Windows.Input;
 using System.Timers;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using System.Collections;
-using System.Security.Cryptography;
 
 using TibcoQueueMonitor.Interfaces;
 using TibcoQueueMonitor.Controls;
@@ -285,8 +283,7 @@ namespace TibcoQueueMonitor
         {
             btnRefresh.IsEnabled = false;
 
-            string error = null;
-            error = CheckSelectedProfile();
+            string error = CheckSelectedProfile();
             if (!string.IsNullOrWhiteSpace(error))
             {
                 UpdateStatus(error);
@@ -490,7 +487,7 @@ namespace TibcoQueueMonitor
         {
             if (expProfiles.IsExpanded)
             {
-                expProfiles.Header = "Profile" + "s";
+                expProfiles.Header = "Profiles";
                 return;
             }
             string headerText = null;
@@ -513,7 +510,7 @@ namespace TibcoQueueMonitor
                     headerText = "None";
                 }
             }
-            expProfiles.Header = "Profile" + ": " + headerText;
+            expProfiles.Header = "Profile: " + headerText;
         }
 
         /// <summary>

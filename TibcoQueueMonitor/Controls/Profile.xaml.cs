@@ -341,9 +341,7 @@ namespace TibcoQueueMonitor.Controls
         {
             // true enters the confirm-delete state and false restores normal editing; every
             // button's visibility and tab stop are set each time.
-            bool showProfileFields = showConfirm;
-
-            if (!showProfileFields)
+            if (!showConfirm)
             {
                 this.cmbServerProfiles.IsEnabled = true;
                 this.txtbEmsHostname.IsEnabled = true;
@@ -363,7 +361,7 @@ namespace TibcoQueueMonitor.Controls
                 this.btnDeleteProfile.Visibility = Visibility.Visible;
                 this.btnDeleteProfile.IsTabStop = true;
             }
-            else if (showProfileFields == true)
+            else if (showConfirm == true)
             {
                 this.cmbServerProfiles.Focus();
                 this.btnSaveProfile.Visibility = Visibility.Hidden;
